@@ -1,8 +1,9 @@
 using System;
 using System.Text;
 using System.IO;
+using DVBLink.Common;
 
-namespace DVBLink.Common
+namespace DVBLink.Logging
 {
     /// <summary>
     /// Process-wide singleton. lock(this) lets only one thread append at a time.

@@ -117,8 +117,9 @@ namespace DVBLinkAddin
             Boolean success = false;
             try
             {
-                // The XML goes as raw UTF-8 bytes rather than through the Ansi string marshalling.
-                byte[] utf8bytes = Encoding.UTF8.GetBytes(xml_string);
+                // The XML goes as raw UTF-8 bytes, ended by a NUL, rather than through the Ansi
+                // string marshalling.
+                byte[] utf8bytes = Encoding.UTF8.GetBytes(xml_string + "\0");
                 if (SendEPGChannelData(utf8bytes) > 0)
                     success = true;
             }
@@ -255,8 +256,8 @@ namespace DVBLinkAddin
             Boolean success = false;
             try
             {
-                // The lock code is sent as UTF-16 bytes, e.g. "12" becomes four bytes.
-                if (DisableChildProtection(Encoding.Unicode.GetBytes(lock_code)) > 0)
+                // The lock code is sent as UTF-16 bytes ended by a NUL, e.g. "12" becomes six bytes.
+                if (DisableChildProtection(Encoding.Unicode.GetBytes(lock_code + "\0")) > 0)
                     success = true;
             }
             catch

@@ -1,6 +1,5 @@
 using System.Resources;
 
-using DVBLinkAPI;
 using DVBLink.Common;
 
 namespace DVBLinkAddin

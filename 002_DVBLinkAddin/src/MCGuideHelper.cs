@@ -408,7 +408,7 @@ namespace DVBLinkAddin
     {
       MCProgram program_fields_object = new MCProgram();
       program_fields_object.ID = entry.Id.ToString();
-      program_fields_object.StartTime = DVBLink.Common.Utils.DateTimeToCTime( entry.StartTime );
+      program_fields_object.StartTime = global::DVBLink.Common.Utils.DateTimeToCTime( entry.StartTime );
       program_fields_object.Duration = (int)entry.Duration.TotalSeconds;
       program_fields_object.Title = program.Title;
       program_fields_object.IsSeries = program.IsSeries;

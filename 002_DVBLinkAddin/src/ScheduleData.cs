@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
@@ -10,6 +11,7 @@ namespace DVBLinkAddin
     /// equal to their DefaultValue, so schedule_id 0 or force_add false are not written.
     /// </summary>
     [XmlRoot (ElementName = "schedule", Namespace = "http://www.mediaserver.example", IsNullable = false)]
+    [XmlType("schedule")]
     public class Schedule
     {
         [XmlElement(ElementName = "schedule_id"), DefaultValue(0)]
@@ -117,6 +119,48 @@ namespace DVBLinkAddin
             IsRepeat = is_repeat;
         }
     };
+
+    [XmlRoot(ElementName = "manual", Namespace = "http://www.mediaserver.example", IsNullable = false)]
+    public class ManualSchedule
+    {
+        [XmlElement(ElementName = "channel_id"), DefaultValue(0)]
+        public long ChannelID { get; set; }
+
+        [XmlElement(ElementName = "title"), DefaultValue("")]
+        public String Title { get; set; }
+
+        /// <summary>
+        /// Seconds since 1970, as Utils.CTimeToDateTime reads them.
+        /// </summary>
+        [XmlElement(ElementName = "start_time"), DefaultValue(0)]
+        public long StartTime { get; set; }
+
+        /// <summary>
+        /// In seconds.
+        /// </summary>
+        [XmlElement(ElementName = "duration"), DefaultValue(0)]
+        public long Duration { get; set; }
+
+        public ManualSchedule()
+        {
+        }
+
+        public ManualSchedule(long channel_id, String title, long start_time, long duration)
+        {
+            ChannelID = channel_id;
+            Title = title;
+            StartTime = start_time;
+            Duration = duration;
+        }
+    };
+
+    /// <summary>
+    /// Items are written as &lt;schedule&gt; because of Schedule's XmlType.
+    /// </summary>
+    [XmlRoot(ElementName = "schedules", Namespace = "http://www.mediaserver.example", IsNullable = false)]
+    public class Schedules : List<Schedule>
+    {
+    }
 
     /// <summary>
     /// Remove request that carries only the id of the schedule.
