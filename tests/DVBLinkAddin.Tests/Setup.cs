@@ -39,11 +39,13 @@ namespace DVBLinkAddin.Tests
         }
 
         /// <summary>
-        /// A started backend: the provider is loaded, and the pipe, which needs Windows, fails.
+        /// A backend started as DVBLink.Run starts it, after the language file: the provider is
+        /// loaded, and the pipe, which needs Windows, fails.
         /// </summary>
         public static Backend StartBackend()
         {
             Lay();
+            Assert.True(Localization.Instance.LoadLanguage());
             Backend backend = new Backend(new AddInHost());
             Assert.Throws<PlatformNotSupportedException>(() => backend.Start());
             return backend;
