@@ -317,13 +317,7 @@ namespace Microsoft.MediaCenter.Guide
 
         public Keyword FindOrCreate(string word)
         {
-            Keyword keyword = this.FirstOrDefault(k => k.Word == word);
-            if (keyword == null)
-            {
-                keyword = new Keyword { Word = word };
-                Add(keyword);
-            }
-            return keyword;
+            return FindOrAdd(k => k.Word == word, () => new Keyword { Word = word });
         }
     }
 
@@ -341,13 +335,7 @@ namespace Microsoft.MediaCenter.Guide
 
         public SeriesInfo FindOrCreateSeriesInfo(string title, bool create)
         {
-            SeriesInfo series = this.FirstOrDefault(s => s.Title == title);
-            if (series == null && create)
-            {
-                series = new SeriesInfo { Title = title };
-                Add(series);
-            }
-            return series;
+            return create ? FindOrAdd(s => s.Title == title, () => new SeriesInfo { Title = title }) : this.FirstOrDefault(s => s.Title == title);
         }
     }
 
@@ -365,13 +353,7 @@ namespace Microsoft.MediaCenter.Guide
 
         public Person FindOrCreate(string name)
         {
-            Person person = this.FirstOrDefault(p => p.Name == name);
-            if (person == null)
-            {
-                person = new Person { Name = name };
-                Add(person);
-            }
-            return person;
+            return FindOrAdd(p => p.Name == name, () => new Person { Name = name });
         }
     }
 

@@ -82,6 +82,20 @@ namespace Microsoft.MediaCenter.Store
             ObjectStore.Add(item);
         }
 
+        /// <summary>
+        /// The first object that matches, or a new one, added to the store.
+        /// </summary>
+        protected T FindOrAdd(Func<T, bool> match, Func<T> create)
+        {
+            T item = this.FirstOrDefault(match);
+            if (item == null)
+            {
+                item = create();
+                Add(item);
+            }
+            return item;
+        }
+
         public IEnumerator<T> GetEnumerator()
         {
             return items_().ToList().GetEnumerator();
@@ -120,13 +134,7 @@ namespace Microsoft.MediaCenter.Store
 
         public UId FindOrCreate(string key)
         {
-            UId uid = this.FirstOrDefault(u => u.Key == key);
-            if (uid == null)
-            {
-                uid = new UId { Key = key };
-                Add(uid);
-            }
-            return uid;
+            return FindOrAdd(u => u.Key == key, () => new UId { Key = key });
         }
     }
 }
