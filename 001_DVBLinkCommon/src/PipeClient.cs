@@ -15,6 +15,7 @@ namespace DVBLink.Common
         public PipeClient(string pipe_name)
         {
             buffer_ = new byte[READ_BUFFER_SIZE];
+            decoder_ = System.Text.Encoding.UTF8.GetDecoder();
 
             pipe_stream_ = new NamedPipeClientStream(pipe_name);
         }
@@ -107,6 +108,9 @@ namespace DVBLink.Common
             try
             {
                 string xml_data = string.Empty;
+                // One decoder for the whole message, so a character split between two chunks
+                // is decoded whole.
+                Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
 
                 do
                 {
@@ -116,7 +120,9 @@ namespace DVBLink.Common
 
                     pipe_stream_.Read(utf8, 0, utf8.Length);
 
-                    xml_data += System.Text.Encoding.UTF8.GetString(utf8);
+                    char[] chars = new char[decoder.GetCharCount(utf8, 0, utf8.Length)];
+                    decoder.GetChars(utf8, 0, utf8.Length, chars, 0);
+                    xml_data += new string(chars);
                 }
                 while (!pipe_stream_.IsMessageComplete);
 
@@ -176,9 +182,13 @@ namespace DVBLink.Common
 
                     int bytes_read = pipe_client_stream.EndRead(ar);
 
+                    // The decoder keeps the bytes of a character cut at the end of a chunk for the
+                    // next chunk, and is flushed at the end of the message.
                     // data_string_ starts as null, and appending to null behaves as appending to
                     // an empty string.
-                    pipe_client.data_string_ += System.Text.Encoding.UTF8.GetString(pipe_client.buffer_, 0, bytes_read);
+                    char[] chars = new char[pipe_client.decoder_.GetCharCount(pipe_client.buffer_, 0, bytes_read, pipe_client_stream.IsMessageComplete)];
+                    pipe_client.decoder_.GetChars(pipe_client.buffer_, 0, bytes_read, chars, 0, pipe_client_stream.IsMessageComplete);
+                    pipe_client.data_string_ += new string(chars);
 
                     if (pipe_client_stream.IsMessageComplete)
                     {
@@ -230,6 +240,7 @@ namespace DVBLink.Common
         
         private NamedPipeClientStream pipe_stream_;
         private byte[] buffer_;
+        private Decoder decoder_;
         private string data_string_;
         public event PipeHandler UploadStringCompleted;
     }

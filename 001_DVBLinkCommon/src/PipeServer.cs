@@ -26,6 +26,7 @@ namespace DVBLink.Common
         public PipeServer(string pipe_name, int max_servers)
         {
             buffer_ = new byte[READ_BUFFER_SIZE];
+            decoder_ = System.Text.Encoding.UTF8.GetDecoder();
 
             // Message mode gives IsMessageComplete its meaning, and Asynchronous lets the Begin*
             // calls use overlapped I/O. max_servers caps how many server instances may share
@@ -35,7 +36,11 @@ namespace DVBLink.Common
 
         ~PipeServer()
         {
-            Close();
+            // The constructor may have thrown before the stream was made.
+            if (null != pipe_stream_)
+            {
+                Close();
+            }
         }
 
         /// <summary>
@@ -123,6 +128,9 @@ namespace DVBLink.Common
             try
             {
                 string xml_data = string.Empty;
+                // One decoder for the whole message, so a character split between two chunks
+                // is decoded whole.
+                Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
 
                 do
                 {
@@ -132,7 +140,9 @@ namespace DVBLink.Common
                     // which are trimmed below before parsing.
                     pipe_stream_.Read(utf8, 0, utf8.Length);
 
-                    xml_data += System.Text.Encoding.UTF8.GetString(utf8);
+                    char[] chars = new char[decoder.GetCharCount(utf8, 0, utf8.Length)];
+                    decoder.GetChars(utf8, 0, utf8.Length, chars, 0);
+                    xml_data += new string(chars);
                 }
                 while (!pipe_stream_.IsMessageComplete);
 
@@ -231,10 +241,14 @@ namespace DVBLink.Common
 
                     int bytes_read = pipe_server_stream.EndRead(ar);
 
+                    // The decoder keeps the bytes of a character cut at the end of a chunk for the
+                    // next chunk, and is flushed at the end of the message.
                     // Only bytes_read bytes are decoded here, so no NUL trimming is needed, unlike
                     // Read. data_string_ starts as null, and appending to null behaves as
                     // appending to an empty string.
-                    pipe_server.data_string_ += System.Text.Encoding.UTF8.GetString(pipe_server.buffer_, 0, bytes_read);
+                    char[] chars = new char[pipe_server.decoder_.GetCharCount(pipe_server.buffer_, 0, bytes_read, pipe_server_stream.IsMessageComplete)];
+                    pipe_server.decoder_.GetChars(pipe_server.buffer_, 0, bytes_read, chars, 0, pipe_server_stream.IsMessageComplete);
+                    pipe_server.data_string_ += new string(chars);
 
                     if (pipe_server_stream.IsMessageComplete)
                     {
@@ -294,6 +308,7 @@ namespace DVBLink.Common
         
         private NamedPipeServerStream pipe_stream_;
         private byte[] buffer_;
+        private Decoder decoder_;
         private string data_string_;
         public event EventHandler<EventArgs> Connected;
         public event PipeHandler UploadStringCompleted;

@@ -61,8 +61,8 @@ namespace DVBLinkAddin
                             // Created already owned and held until CleanupSystem closes it, which
                             // keeps later background instances from starting a second server.
                             single_server_mutex_ = new Mutex(true, Constants.DVBLINK_ADDIN_INSTANCE + postfix);
-                            // Set only here, so CleanupSystem acts only in the instance that
-                            // started Backend.
+                            // Set only here, so CleanupSystem stops Backend only in the instance
+                            // that started it.
                             is_server_mode_ = is_background_mode;
                             server_addin_ = new Backend(host_);
                             server_addin_.Start();
@@ -96,6 +96,11 @@ namespace DVBLinkAddin
                 // undo all the things that system process was doing while server mode is on
                 single_server_mutex_.Close();
                 server_addin_.Stop();
+            }
+            else if (single_server_mutex_ != null)
+            {
+                // The handle that found a running server is released too.
+                single_server_mutex_.Close();
             }
         }
 

@@ -52,10 +52,10 @@ namespace DVBLinkAddin
         private static extern Int32 DisableChildProtection(byte[] lockCode);
 
         [DllImport("kernel32.dll")]
-        private static extern Int32 LoadLibrary(String name);
+        private static extern IntPtr LoadLibrary(String name);
 
         [DllImport("kernel32.dll")]
-        private static extern Int32 FreeLibrary(Int32 handle);
+        private static extern Int32 FreeLibrary(IntPtr handle);
         #endregion
 
         #region Public
@@ -74,7 +74,7 @@ namespace DVBLinkAddin
                     return false;
 
                 config_handle_ = LoadLibrary(dll_name);
-                if (0 == config_handle_)
+                if (IntPtr.Zero == config_handle_)
                     return false;
             }
             catch
@@ -90,7 +90,7 @@ namespace DVBLinkAddin
         /// </summary>
         public void Term()
         {
-            if (config_handle_ != 0)
+            if (config_handle_ != IntPtr.Zero)
                 FreeLibrary(config_handle_);
         }
 
@@ -270,6 +270,6 @@ namespace DVBLinkAddin
 
         #endregion
 
-        private int config_handle_ = 0;
+        private IntPtr config_handle_ = IntPtr.Zero;
     }
 }

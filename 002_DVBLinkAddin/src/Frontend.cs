@@ -305,22 +305,29 @@ namespace DVBLinkAddin
         }
 
         /// <summary>
-        /// Called from the PIN entry page, outside MenuProcessing, so that method's catch does not
-        /// cover it.
+        /// Called from the PIN entry page, outside MenuProcessing, so it has a catch of its own that
+        /// shows any exception, including pipe failures, in an error dialog.
         /// </summary>
         [MarkupVisible]
         private void OnPincodeEntered(string pincode)
         {
-            if (DisableParentalControl(pincode))
+            try
             {
-                // The unlock page is left first. The refresh then lands on the parental page below
-                // it in history.
-                session_.BackPage();
-                UpdateParentalPage();
+                if (DisableParentalControl(pincode))
+                {
+                    // The unlock page is left first. The refresh then lands on the parental page below
+                    // it in history.
+                    session_.BackPage();
+                    UpdateParentalPage();
+                }
+                else
+                {
+                    MessageBoxShow(Localization.Instance.GetString("IDS_PARENTAL_PINCODE_ERROR_MSG"), Localization.Instance.GetString("IDS_CAPTION_WARNING"));
+                }
             }
-            else
+            catch (Exception e)
             {
-                MessageBoxShow(Localization.Instance.GetString("IDS_PARENTAL_PINCODE_ERROR_MSG"), Localization.Instance.GetString("IDS_CAPTION_WARNING"));
+                MessageBoxShow(e.Message, Localization.Instance.GetString("IDS_CAPTION_ERROR"));
             }
         }
 

@@ -517,11 +517,11 @@ namespace DVBLinkAddin
             using( ScheduleEntries schedule_entries = new ScheduleEntries( MCDataBaseHelper.MCObjectStore ) )
             {
               DateTime utcbase = new DateTime( 1970, 1, 1 ).Add( TimeSpan.FromSeconds( program_item.StartTime ) );
-              DateTime start_time = System.TimeZone.CurrentTimeZone.ToLocalTime( utcbase );
-              DateTime end_time = System.TimeZone.CurrentTimeZone.ToLocalTime( utcbase.AddSeconds( program_item.Duration ) );
+              DateTime start_time = utcbase;
+              DateTime end_time = utcbase.AddSeconds( program_item.Duration );
 
-              // The start and end are converted to local time before the duration is taken, so the
-              // stored duration is the local difference between them.
+              // Entries are kept in UTC, as the overlap lookup, the cutoff and the EPG search read
+              // them.
               ScheduleEntry entry = new ScheduleEntry( program, service, start_time, end_time - start_time, 1, 3 );
               schedule_entries.Add( entry );
               SetScheduleEntryFields( entry, program_item );
@@ -591,12 +591,13 @@ namespace DVBLinkAddin
       program.Title = program_item.Title;
       program.Description = program_item.ShortDesc;
       program.EpisodeTitle = program_item.Subname;
+      bool new_actors = program.Actors != program_item.Actors;
       program.Actors = program_item.Actors;
       // Names are separated by "/". Empty pieces are skipped and each name is trimmed before
-      // FindOrCreate, so " A / B " yields two people. Each call adds new role objects for every
-      // name.
+      // FindOrCreate, so " A / B " yields two people. Role objects are added only when the names
+      // differ from those the program holds, so repeating an update does not duplicate them.
       string[] actors = program_item.Actors.Split( new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries );
-      if( actors.Length > 0 )
+      if( new_actors && actors.Length > 0 )
       {
         foreach( string actor_name in actors )
         {
@@ -612,10 +613,11 @@ namespace DVBLinkAddin
           }
         }
       }
+      bool new_directors = program.Directors != program_item.Directors;
       program.Directors = program_item.Directors;
       {
         string[] directors = program_item.Directors.Split( new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries );
-        if( directors.Length > 0 )
+        if( new_directors && directors.Length > 0 )
         {
           foreach( string director_name in directors )
           {
@@ -631,10 +633,11 @@ namespace DVBLinkAddin
             }
           }
         }
+        bool new_guests = program.GuestActors != program_item.Guests;
         program.GuestActors = program_item.Guests;
         {
           string[] guests = program_item.Guests.Split( new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries );
-          if( guests.Length > 0 )
+          if( new_guests && guests.Length > 0 )
           {
             foreach( string guest_name in guests )
             {
@@ -650,10 +653,11 @@ namespace DVBLinkAddin
               }
             }
           }
+          bool new_producers = program.Producers != program_item.Producers;
           program.Producers = program_item.Producers;
           {
             string[] producers = program_item.Producers.Split( new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries );
-            if( producers.Length > 0 )
+            if( new_producers && producers.Length > 0 )
             {
               foreach( string producer_name in producers )
               {
@@ -669,10 +673,11 @@ namespace DVBLinkAddin
                 }
               }
             }            
+            bool new_writers = program.Writers != program_item.Writers;
             program.Writers = program_item.Writers;
             {
               string[] writers = program_item.Writers.Split( new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries );
-              if( writers.Length > 0 )
+              if( new_writers && writers.Length > 0 )
               {
                 foreach( string writer_name in writers )
                 {
@@ -708,9 +713,9 @@ namespace DVBLinkAddin
                     }
                   }
                   program.Language = program_item.Language;
-                  // A new guide image is created only when an image URL is present. Otherwise any
-                  // existing image is kept.
-                  if( ! string.IsNullOrEmpty( program_item.Image ) )
+                  // A new guide image is created only when an image URL is present and differs from
+                  // the program's. Otherwise any existing image is kept.
+                  if( ! string.IsNullOrEmpty( program_item.Image ) && ( program.GuideImage == null || program.GuideImage.ImageUrl != program_item.Image ) )
                   {
                     program.GuideImage = new GuideImage();
                     program.GuideImage.ImageUrl = program_item.Image;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
+using DVBLink.Common;
 using Microsoft.MediaCenter.Hosting;
 using Xunit;
 
@@ -63,8 +65,11 @@ namespace DVBLinkAddin.Tests
             var first = Initialize("Background");
             var second = Initialize("background");
 
-            // The backend starts, and fails at the pipe, which needs Windows.
+            // The backend starts, and fails at the pipe, which needs Windows. The pipe server whose
+            // constructor threw has no stream, and its finalizer must not fault on that.
             Assert.Throws<PlatformNotSupportedException>(() => first.Launch(host_));
+            object not_made = FormatterServices.GetUninitializedObject(typeof(PipeServer));
+            typeof(PipeServer).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(not_made, null);
             Mutex.OpenExisting(Constants.DVBLINK_ADDIN_INSTANCE).Close();
             second.Launch(new AddInHost());
 
@@ -89,6 +94,11 @@ namespace DVBLinkAddin.Tests
             menu.MenuProcessing("parental_page", "Unlock");
             Assert.Equal("ParentalUnlock", CurrentPage.Name);
             Assert.Equal("LOCK CODE", PageText("ParentalPinCodeTitle"));
+
+            // The lock code entry, outside MenuProcessing, shows the failure in a dialog too.
+            typeof(Frontend).GetMethod("OnPincodeEntered", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { DataFolder.LOCK_CODE });
+            Assert.Equal("Error: The background service did not answer.", host_.MediaCenterEnvironment.LastDialog);
+            Assert.Equal("ParentalUnlock", CurrentPage.Name);
         }
 
         [Fact]

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using DVBLink.Common;
 using Microsoft.MediaCenter.Guide;
+using Microsoft.MediaCenter.Pvr;
+using Microsoft.MediaCenter.Store;
 using Xunit;
 using static DVBLinkAddin.Tests.ProviderEpg;
 
@@ -37,7 +39,7 @@ namespace DVBLinkAddin.Tests
 
             ScheduleEntry[] entries = channel.Service.ScheduleEntries.ToArray();
             Assert.Equal(new[] { "News", "Film" }, entries.Select(e => e.Program.Title));
-            Assert.Equal(TOMORROW.AddHours(18.5).ToLocalTime(), entries[1].StartTime);
+            Assert.Equal(TOMORROW.AddHours(18.5), entries[1].StartTime);
             Assert.Equal(TimeSpan.FromMinutes(90), entries[1].Duration);
             Assert.Equal(InbandLoaderOptions.None, guide_.Tuner.ScanDeviceConfig.PeriodicScanOptions);
         }
@@ -54,6 +56,21 @@ namespace DVBLinkAddin.Tests
 
             Assert.Equal(new[] { "Late news", "Film" }, Titles(channel));
             Assert.Equal(TimeSpan.FromMinutes(60), channel.Service.ScheduleEntries.Last().Duration);
+        }
+
+        [Fact]
+        public void RepeatedSyncOfAnUnchangedProgramAddsNoRolesOrImages()
+        {
+            MergedChannel channel = guide_.AddChannel("One", 1);
+            MCProgram film = new MCProgram { Title = "Film", StartTime = Utils.DateTimeToCTime(TOMORROW.AddHours(20)), Duration = 5400, Actors = "Ann / Bob", Image = "film.png" };
+            Set(channel.PrimaryChannel, "epg-one", Utils.XmlSerialize(new MCPrograms { film }));
+
+            Assert.True(Sync());
+            Assert.True(Sync());
+
+            Program program = channel.Service.ScheduleEntries.First.Program;
+            Assert.Equal(2, new StoredObjects<ActorRole>(Util.DefaultObjectStore).Count(r => r.Program == program));
+            Assert.Single(new StoredObjects<GuideImage>(Util.DefaultObjectStore), i => i.ImageUrl == "film.png");
         }
 
         [Fact]
