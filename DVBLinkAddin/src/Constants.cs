@@ -5,13 +5,13 @@ namespace DVBLinkAddin
         /// <summary>
         /// The app and entry point use the same GUID value.
         /// </summary>
-        public const string DVBLINK_APP_GUIDE = "{D3CBA05A-EBBE-44d3-A32F-85E4A8246C29}";
-        public const string DVBLINK_ENTRY_POINT_GUIDE = "{D3CBA05A-EBBE-44d3-A32F-85E4A8246C29}";
+        public const string DVBLINK_APP_GUID = "{D3CBA05A-EBBE-44d3-A32F-85E4A8246C29}";
+        public const string DVBLINK_ENTRY_POINT_GUID = "{D3CBA05A-EBBE-44d3-A32F-85E4A8246C29}";
         /// <summary>
         /// The "Global\" prefix puts the mutex in the machine-wide kernel namespace, so it is seen
         /// across sessions.
         /// </summary>
-        public const string DVBLINK_ADDIN_INSTANCE = @"Global\DVBLinkAddin-" + DVBLINK_APP_GUIDE;
+        public const string DVBLINK_ADDIN_INSTANCE = @"Global\DVBLinkAddin-" + DVBLINK_APP_GUID;
         public const string DVBLINK_ADDIN_PIPE = "dvblink-addin-pipe";
         public const string CAPTION_ERROR = "Error";
         public const string ERROR_LANGUAGE_FILE = "Unable to load language resource file";
