@@ -245,7 +245,7 @@ namespace DVBLinkAddin
         private void SynchronizeChannels()
         {
             PipeData response = null;
-            CommandExecute("sync_channels", String.Empty, out response);
+            CommandExecute(Constants.COMMAND_SYNC_CHANNELS, String.Empty, out response);
             if (Utils.XmlDeserialize<bool>(response.DataString))
             {
                 MessageBoxShow(Localization.Instance.GetString("IDS_DVBLINK_SYNCHRONIZE_CHANNELS_MSG"), Localization.Instance.GetString("IDS_CAPTION_INFORMATION"));
@@ -259,7 +259,7 @@ namespace DVBLinkAddin
         private void SetDefaultRecording(bool reset)
         {
             PipeData response = null;
-            CommandExecute("set_recorder", Utils.XmlSerialize<bool>(reset), out response);
+            CommandExecute(Constants.COMMAND_SET_RECORDER, Utils.XmlSerialize<bool>(reset), out response);
             if (Utils.XmlDeserialize<bool>(response.DataString))
             {
                 UpdateRecorderPage();
@@ -269,14 +269,14 @@ namespace DVBLinkAddin
         private bool IsDefaultRecorder()
         {
             PipeData response = null;
-            CommandExecute("is_recorder", String.Empty, out response);
+            CommandExecute(Constants.COMMAND_IS_RECORDER, String.Empty, out response);
             return Utils.XmlDeserialize<bool>(response.DataString);
         }
 
         private bool IsChildProtectionEnabled()
         {
             PipeData response = null;
-            CommandExecute("is_parental_control", String.Empty, out response);
+            CommandExecute(Constants.COMMAND_IS_PARENTAL_CONTROL, String.Empty, out response);
             return Utils.XmlDeserialize<bool>(response.DataString);
         }
 
@@ -286,7 +286,7 @@ namespace DVBLinkAddin
         private void EnableParentalControl()
         {
             PipeData response = null;
-            CommandExecute("set_parental_control", String.Empty, out response);
+            CommandExecute(Constants.COMMAND_SET_PARENTAL_CONTROL, String.Empty, out response);
             if (Utils.XmlDeserialize<bool>(response.DataString))
             {
                 UpdateParentalPage();
@@ -300,7 +300,7 @@ namespace DVBLinkAddin
         private bool DisableParentalControl(string pincode)
         {
             PipeData response = null;
-            CommandExecute("reset_parental_control", Utils.XmlSerialize<string>(pincode), out response);
+            CommandExecute(Constants.COMMAND_RESET_PARENTAL_CONTROL, Utils.XmlSerialize<string>(pincode), out response);
             return Utils.XmlDeserialize<bool>(response.DataString);
         }
 
@@ -360,7 +360,7 @@ namespace DVBLinkAddin
             {
                 // The pipe name gets a suffix taken from the environment capabilities, so the
                 // service must listen on the same suffixed name.
-                PipeClient client = new PipeClient("dvblink-addin-pipe" + Utils.GetPostfix((Dictionary<string, object>)host_.MediaCenterEnvironment.Capabilities));
+                PipeClient client = new PipeClient(Constants.DVBLINK_ADDIN_PIPE + Utils.GetPostfix((Dictionary<string, object>)host_.MediaCenterEnvironment.Capabilities));
                 // The reply is read only when both connect and write succeed.
                 if (client.Connect(PIPE_CONNECTION_TIMEOUT_MS) &&
                     client.Write(new PipeData(command, xml_string)))
@@ -379,7 +379,7 @@ namespace DVBLinkAddin
 
         private void MessageBoxShow(string text, string caption)
         {
-            host_.MediaCenterEnvironment.Dialog(text, caption, DialogButtons.Ok, 60, true);
+            host_.MediaCenterEnvironment.Dialog(text, caption, DialogButtons.Ok, Constants.DIALOG_VISIBLE_TIMEOUT_SEC, true);
         }
     }
 }
