@@ -30,21 +30,21 @@ namespace DVBLinkAddin
 
         // properties
         [MarkupVisible]
-        private string Title { get { return Localization.Instance.GetString("IDS_ADDIN_TITLE"); } }
+        private string Title { get { return Localization.Instance.GetString(Localization.IDS_ADDIN_TITLE); } }
 
         // menu page
         [MarkupVisible]
-        private string SyncChannelsButtonName { get { return Localization.Instance.GetString("IDS_SYNC_CHANNELS_MENU_NAME"); } }
+        private string SyncChannelsButtonName { get { return Localization.Instance.GetString(Localization.IDS_SYNC_CHANNELS_MENU_NAME); } }
 
         [MarkupVisible]
-        private string RecorderSettingsButtonName { get { return Localization.Instance.GetString("IDS_REC_SETTINGS_MENU_NAME"); } }
+        private string RecorderSettingsButtonName { get { return Localization.Instance.GetString(Localization.IDS_REC_SETTINGS_MENU_NAME); } }
 
         [MarkupVisible]
-        private string ParentalControlButtonName { get { return Localization.Instance.GetString("IDS_PARENTAL_CONTROL_MENU_NAME"); } }
+        private string ParentalControlButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_CONTROL_MENU_NAME); } }
 
         // recorder settings page
         [MarkupVisible]
-        private string RecorderSettingsTitle { get { return Localization.Instance.GetString("IDS_REC_SETTINGS_MENU_NAME").ToUpper(); } }
+        private string RecorderSettingsTitle { get { return Localization.Instance.GetString(Localization.IDS_REC_SETTINGS_MENU_NAME).ToUpper(); } }
 
         private string recorder_settings_;
 
@@ -65,14 +65,14 @@ namespace DVBLinkAddin
         }
 
         [MarkupVisible]
-        private string RecorderDefaultButtonName { get { return Localization.Instance.GetString("IDS_REC_SET_DEFAULT_MENU_NAME"); } }
+        private string RecorderDefaultButtonName { get { return Localization.Instance.GetString(Localization.IDS_REC_SET_DEFAULT_MENU_NAME); } }
 
         [MarkupVisible]
-        private string RecorderResetButtonName { get { return Localization.Instance.GetString("IDS_REC_RESET_MENU_NAME"); } }
+        private string RecorderResetButtonName { get { return Localization.Instance.GetString(Localization.IDS_REC_RESET_MENU_NAME); } }
 
         // parental control page
         [MarkupVisible]
-        private string ParentalControlTitle { get { return Localization.Instance.GetString("IDS_PARENTAL_CONTROL_MENU_NAME").ToUpper(); } }
+        private string ParentalControlTitle { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_CONTROL_MENU_NAME).ToUpper(); } }
 
         private string parental_control_;
 
@@ -91,17 +91,17 @@ namespace DVBLinkAddin
         }
 
         [MarkupVisible]
-        private string ParentalLockButtonName { get { return Localization.Instance.GetString("IDS_PARENTAL_LOCK_MENU_NAME"); } }
+        private string ParentalLockButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_MENU_NAME); } }
 
         [MarkupVisible]
-        private string ParentalUnlockButtonName { get { return Localization.Instance.GetString("IDS_PARENTAL_UNLOCK_MENU_NAME"); } }
+        private string ParentalUnlockButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_UNLOCK_MENU_NAME); } }
 
         // parental control page
         [MarkupVisible]
-        private string ParentalPinCodeTitle { get { return Localization.Instance.GetString("IDS_PARENTAL_PINCODE_TITLE_MSG").ToUpper(); } }
+        private string ParentalPinCodeTitle { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_TITLE_MSG).ToUpper(); } }
 
         [MarkupVisible]
-        private string ParentalPinCodeMessage { get { return Localization.Instance.GetString("IDS_PARENTAL_PINCODE_MSG"); } }
+        private string ParentalPinCodeMessage { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_MSG); } }
 
         //app
         Dictionary<string, object> properties_;
@@ -136,37 +136,37 @@ namespace DVBLinkAddin
             {
                 if (MAIN_PAGE_LABEL == clicked_text)
                 {
-                    if (Localization.Instance.GetString("IDS_SYNC_CHANNELS_MENU_NAME") == command)
+                    if (Localization.Instance.GetString(Localization.IDS_SYNC_CHANNELS_MENU_NAME) == command)
                     {
                         SynchronizeChannels();
                     }
-                    else if (Localization.Instance.GetString("IDS_REC_SETTINGS_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_REC_SETTINGS_MENU_NAME) == command)
                     {
                         ShowRecorderPage();
                     }
-                    else if (Localization.Instance.GetString("IDS_PARENTAL_CONTROL_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_PARENTAL_CONTROL_MENU_NAME) == command)
                     {
                         ShowParentalPage();
                     }
                 }
                 else if (RECORDER_PAGE_LABEL == clicked_text)
                 {
-                    if (Localization.Instance.GetString("IDS_REC_SET_DEFAULT_MENU_NAME") == command)
+                    if (Localization.Instance.GetString(Localization.IDS_REC_SET_DEFAULT_MENU_NAME) == command)
                     {
                         SetDefaultRecording(false);
                     }
-                    else if (Localization.Instance.GetString("IDS_REC_RESET_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_REC_RESET_MENU_NAME) == command)
                     {
                         SetDefaultRecording(true);
                     }
                 }
                 else if (PARENTAL_PAGE_LABEL == clicked_text)
                 {
-                    if (Localization.Instance.GetString("IDS_PARENTAL_LOCK_MENU_NAME") == command)
+                    if (Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_MENU_NAME) == command)
                     {
                         EnableParentalControl();
                     }
-                    else if (Localization.Instance.GetString("IDS_PARENTAL_UNLOCK_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_PARENTAL_UNLOCK_MENU_NAME) == command)
                     {
                         ShowParentalUnlockPage();
                     }
@@ -174,12 +174,12 @@ namespace DVBLinkAddin
                 else
                 {
                     // An unknown page label is reported to the user as not implemented.
-                    throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_NOT_IMPLEMENTED_MSG"));
+                    throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_NOT_IMPLEMENTED_MSG));
                 }
             }
             catch (Exception e)
             {
-                MessageBoxShow(e.Message, Localization.Instance.GetString("IDS_CAPTION_ERROR"));
+                MessageBoxShow(e.Message, Localization.Instance.GetString(Localization.IDS_CAPTION_ERROR));
             }
         }
 
@@ -201,11 +201,11 @@ namespace DVBLinkAddin
         {
             if (IsDefaultRecorder())
             {
-                RecorderSettingsMessage = Localization.Instance.GetString("IDS_MCE_USED_AS_DEFAULT_RECORDER_MSG");
+                RecorderSettingsMessage = Localization.Instance.GetString(Localization.IDS_MCE_USED_AS_DEFAULT_RECORDER_MSG);
             }
             else
             {
-                RecorderSettingsMessage = Localization.Instance.GetString("IDS_MCE_NOT_USED_AS_DEFAULT_RECORDER_MSG");
+                RecorderSettingsMessage = Localization.Instance.GetString(Localization.IDS_MCE_NOT_USED_AS_DEFAULT_RECORDER_MSG);
             }
         }
 
@@ -222,11 +222,11 @@ namespace DVBLinkAddin
         {
             if (IsChildProtectionEnabled())
             {
-                ParentalControlMessage = Localization.Instance.GetString("IDS_PARENTAL_LOCK_IS_ENABLED_MSG");
+                ParentalControlMessage = Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_IS_ENABLED_MSG);
             }
             else
             {
-                ParentalControlMessage = Localization.Instance.GetString("IDS_PARENTAL_LOCK_IS_DISABLED_MSG");
+                ParentalControlMessage = Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_IS_DISABLED_MSG);
             }
         }
 
@@ -248,7 +248,7 @@ namespace DVBLinkAddin
             CommandExecute(Constants.COMMAND_SYNC_CHANNELS, String.Empty, out response);
             if (Utils.XmlDeserialize<bool>(response.DataString))
             {
-                MessageBoxShow(Localization.Instance.GetString("IDS_DVBLINK_SYNCHRONIZE_CHANNELS_MSG"), Localization.Instance.GetString("IDS_CAPTION_INFORMATION"));
+                MessageBoxShow(Localization.Instance.GetString(Localization.IDS_DVBLINK_SYNCHRONIZE_CHANNELS_MSG), Localization.Instance.GetString(Localization.IDS_CAPTION_INFORMATION));
             }
         }
 
@@ -322,12 +322,12 @@ namespace DVBLinkAddin
                 }
                 else
                 {
-                    MessageBoxShow(Localization.Instance.GetString("IDS_PARENTAL_PINCODE_ERROR_MSG"), Localization.Instance.GetString("IDS_CAPTION_WARNING"));
+                    MessageBoxShow(Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_ERROR_MSG), Localization.Instance.GetString(Localization.IDS_CAPTION_WARNING));
                 }
             }
             catch (Exception e)
             {
-                MessageBoxShow(e.Message, Localization.Instance.GetString("IDS_CAPTION_ERROR"));
+                MessageBoxShow(e.Message, Localization.Instance.GetString(Localization.IDS_CAPTION_ERROR));
             }
         }
 
@@ -340,7 +340,7 @@ namespace DVBLinkAddin
         {
             if (!SendCommand(command, xml_string, out response))
             {
-                throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_INTERNAL_ERROR_MSG"));
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_INTERNAL_ERROR_MSG));
             }
             if (!response.Success)
             {
@@ -348,7 +348,7 @@ namespace DVBLinkAddin
             }
             if (command != response.Command)
             {
-                throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_INTERNAL_ERROR_MSG"));
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_INTERNAL_ERROR_MSG));
             }
         }
 
