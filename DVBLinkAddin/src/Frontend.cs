@@ -130,11 +130,11 @@ namespace DVBLinkAddin
         /// text of the same resource id exactly, or nothing happens. Unknown commands on a known
         /// page are ignored. Any exception, including pipe failures, ends up in an error dialog.
         /// </summary>
-        public void MenuProcessing(string clicked_text, string command)
+        public void MenuProcessing(string page_label, string command)
         {
             try
             {
-                if (MAIN_PAGE_LABEL == clicked_text)
+                if (MAIN_PAGE_LABEL == page_label)
                 {
                     if (Localization.Instance.GetString(Localization.IDS_SYNC_CHANNELS_MENU_NAME) == command)
                     {
@@ -149,7 +149,7 @@ namespace DVBLinkAddin
                         ShowParentalPage();
                     }
                 }
-                else if (RECORDER_PAGE_LABEL == clicked_text)
+                else if (RECORDER_PAGE_LABEL == page_label)
                 {
                     if (Localization.Instance.GetString(Localization.IDS_REC_SET_DEFAULT_MENU_NAME) == command)
                     {
@@ -160,7 +160,7 @@ namespace DVBLinkAddin
                         SetDefaultRecording(true);
                     }
                 }
-                else if (PARENTAL_PAGE_LABEL == clicked_text)
+                else if (PARENTAL_PAGE_LABEL == page_label)
                 {
                     if (Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_MENU_NAME) == command)
                     {
