@@ -210,32 +210,32 @@ namespace DVBLinkAddin
         Service channel_service = dvblink_channel.Service;
 
         DateTime now = DateTime.Now;
-        // The cutoff is ten days before now, converted to UTC despite the name now_utc. For
-        // example, at local noon on the 20th the cutoff is local noon on the 10th. Entries that
-        // ended before it are dropped, and only incoming programs starting after it are written.
+        // The cutoff is ten days before now, converted to UTC. For example, at local noon on the
+        // 20th the cutoff is local noon on the 10th. Entries that ended before it are dropped, and
+        // only incoming programs starting after it are written.
         DateTime before = now.Subtract( new TimeSpan( 10, 0, 0, 0 ) );
-        DateTime now_utc = before.ToUniversalTime();
+        DateTime cutoff_utc = before.ToUniversalTime();
 
         // Entries are first fetched over a wider range and then filtered on EndTime, so an entry
         // still running at the cutoff is kept.
-        ScheduleEntry[] entries = channel_service.GetScheduleEntriesBetween( DateTime.MinValue, now_utc );
-        List<ScheduleEntry> copy = new List<ScheduleEntry>();
+        ScheduleEntry[] entries = channel_service.GetScheduleEntriesBetween( DateTime.MinValue, cutoff_utc );
+        List<ScheduleEntry> ended_entries = new List<ScheduleEntry>();
         foreach( ScheduleEntry current in entries )
         {
-          if( current.EndTime <= now_utc )
+          if( current.EndTime <= cutoff_utc )
           {
-            copy.Add( current );
+            ended_entries.Add( current );
           }
         }
 
-        CleanupDVBLinkService( channel_service, copy );
+        CleanupDVBLinkService( channel_service, ended_entries );
 
         foreach( MCProgram program in programs )
         {
           // Program start times are seconds since 1970-01-01 UTC. For example, 86400 gives
           // 1970-01-02 00:00. The result is compared against the UTC cutoff.
           DateTime program_start = new DateTime( 1970, 1, 1 ).Add( TimeSpan.FromSeconds( program.StartTime ) );
-          if( program_start > now_utc )
+          if( program_start > cutoff_utc )
           {
             // A stored program is only updated in place when its key and duration still match.
             // Otherwise any entries overlapping the new time span are detached first, so the new
@@ -516,9 +516,8 @@ namespace DVBLinkAddin
 
             using( ScheduleEntries schedule_entries = new ScheduleEntries( MCDataBaseHelper.MCObjectStore ) )
             {
-              DateTime utcbase = new DateTime( 1970, 1, 1 ).Add( TimeSpan.FromSeconds( program_item.StartTime ) );
-              DateTime start_time = utcbase;
-              DateTime end_time = utcbase.AddSeconds( program_item.Duration );
+              DateTime start_time = new DateTime( 1970, 1, 1 ).Add( TimeSpan.FromSeconds( program_item.StartTime ) );
+              DateTime end_time = start_time.AddSeconds( program_item.Duration );
 
               // Entries are kept in UTC, as the overlap lookup, the cutoff and the EPG search read
               // them.
@@ -730,8 +729,8 @@ namespace DVBLinkAddin
                   // HalfStars is left unchanged.
                   if( program_item.StarsMaxNum != 0 )
                   {
-                    double ratio = (double)MAX_HALF_STARS / (double)program_item.StarsMaxNum;
-                    program.HalfStars = (int)Math.Round( (double)program_item.StarsNum * ratio);
+                    double ratio = (double)MAX_HALF_STARS / program_item.StarsMaxNum;
+                    program.HalfStars = (int)Math.Round( program_item.StarsNum * ratio);
                   }
                   {
                     if( program_item.IsRepeat )
