@@ -96,7 +96,7 @@ namespace DVBLinkAddin
         [MarkupVisible]
         private string ParentalUnlockButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_UNLOCK_MENU_NAME); } }
 
-        // parental control page
+        // lock code page
         [MarkupVisible]
         private string ParentalPinCodeTitle { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_TITLE_MSG).ToUpper(); } }
 

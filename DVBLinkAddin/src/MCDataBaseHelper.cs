@@ -180,9 +180,9 @@ namespace DVBLinkAddin
                         // any device.
                         if (channel.TuningInfos != null)
                         {
-                            foreach (TuningInfo tunning_info in channel.TuningInfos)
+                            foreach (TuningInfo tuning_info in channel.TuningInfos)
                             {
-                                if (tunning_info.Device.Id == device_id)
+                                if (tuning_info.Device.Id == device_id)
                                 {
                                     device_channels.Add(channel.Id);
                                     // Each channel is added once even if several tuning infos
